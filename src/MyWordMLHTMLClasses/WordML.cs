@@ -94,9 +94,7 @@ namespace MyWordMLHTMLClasses
                         // none of its names matched the dictionary.
                         if (nodes.Count > 0)
                         {
-                            // Opening the stream for writing does not truncate it, so output
-                            // shorter than the original leaves trailing bytes of the old XML.
-                            StreamWriter xdocWriter = new StreamWriter(part.GetStream(FileMode.Open, FileAccess.Write));
+                            StreamWriter xdocWriter = new StreamWriter(part.GetStream(FileMode.Create, FileAccess.Write));
                             headDocument.Save(xdocWriter);
                             xdocWriter.Close();
                         }
@@ -117,7 +115,7 @@ namespace MyWordMLHTMLClasses
                         
                         if (nodes.Count > 0)
                         {
-                            StreamWriter xdocWriter = new StreamWriter(part.GetStream(FileMode.Open, FileAccess.Write));
+                            StreamWriter xdocWriter = new StreamWriter(part.GetStream(FileMode.Create, FileAccess.Write));
                             footDocument.Save(xdocWriter);
                             xdocWriter.Close();
                         }
@@ -126,7 +124,7 @@ namespace MyWordMLHTMLClasses
                 }
 
                 //save the document.xml back to the package word file
-                StreamWriter xdoc = new StreamWriter(pkgPartDocument.GetStream(FileMode.Open, FileAccess.Write));
+                StreamWriter xdoc = new StreamWriter(pkgPartDocument.GetStream(FileMode.Create, FileAccess.Write));
                 xdocPart.Save(xdoc);
                 xdoc.Close();
             }
@@ -147,14 +145,9 @@ namespace MyWordMLHTMLClasses
             //reference: http://word.mvps.org/FAQs/MacrosVBA/ReplaceBookmarkText.htm
             if (node.NextSibling.Name.ToString() == "w:bookmarkEnd")
             {
-                // The text goes into this paragraph by appending a run at its end, not at the
-                // bookmark, so anything after the bookmark in the same paragraph comes before the
-                // inserted text.
                 if (bookmarks.ContainsKey(node.Attributes["w:name"].Value))
                 {
-                    // This throws when the bookmark is the first child of its paragraph, because
-                    // there is no previous sibling to clone.
-                    XmlNode nodeClone = node.PreviousSibling.CloneNode(true);
+                    XmlNode nodeClone = node.PreviousSibling?.CloneNode(true);
 
                     //add the new text inside the bookmark
                     XmlNode parentNode = node.ParentNode;
@@ -162,10 +155,10 @@ namespace MyWordMLHTMLClasses
                     //reference to word/openxml www.microsoft.com/downloads/details.aspx?FamilyID=100d6309-b933-4e86-8106-c37b6e189ec1&displaylang=en
                     //create new run element
                     XmlElement newRun = xdoc.CreateElement("w:r", nsManager.LookupNamespace("w"));
-                    parentNode.AppendChild(newRun);
+                    parentNode.InsertAfter(newRun, node);
 
                     //copy the clone run properties to the new run
-                    if (nodeClone.SelectSingleNode("//w:rPr", nsManager) != null)
+                    if (nodeClone?.SelectSingleNode("//w:rPr", nsManager) != null)
                         newRun.AppendChild(nodeClone.SelectSingleNode("//w:rPr", nsManager));
 
                     //create text element
@@ -197,7 +190,7 @@ namespace MyWordMLHTMLClasses
                 // the body version.
                 if (bookmarks.ContainsKey(node.Attributes["w:name"].Value))
                 {
-                    XmlNode nodeClone = node.PreviousSibling.CloneNode(true);
+                    XmlNode nodeClone = node.PreviousSibling?.CloneNode(true);
 
                     //add the new text inside the bookmark
                     XmlNode parentNode = node.ParentNode;
@@ -206,10 +199,10 @@ namespace MyWordMLHTMLClasses
                     //reference to word/openxml www.microsoft.com/downloads/details.aspx?FamilyID=100d6309-b933-4e86-8106-c37b6e189ec1&displaylang=en
                     //create new run element
                     XmlElement newRun = xdoc.CreateElement("w:r", nsManager.LookupNamespace("w"));
-                    parentNode.AppendChild(newRun);
+                    parentNode.InsertAfter(newRun, node);
 
                     //copy the clone run properties to the new run
-                    if (nodeClone.SelectSingleNode("//w:rPr", nsManager) != null)
+                    if (nodeClone?.SelectSingleNode("//w:rPr", nsManager) != null)
                     {
                         XmlNode runProperties = nodeClone.SelectSingleNode("//w:rPr", nsManager);
                         newRun.AppendChild(runProperties);

@@ -93,7 +93,7 @@ public class _Default : System.Web.UI.Page
         bookmarksHeaderFooter.Add("HEADER5", "Inserted Header Text");
 
         //create the file
-        string filename = MyWordMLHTMLClasses.WordML.CreateWordDocument(Server.MapPath(@"~\_Documents\MyTemplate.docx"), bookmarks, bookmarksHeaderFooter, htmlchunks);
+        string filename = MyWordMLHTMLClasses.WordML.CreateWordDocument(Server.MapPath("~/_Documents/MyTemplate.docx"), bookmarks, bookmarksHeaderFooter, htmlchunks);
 
         //stream the file to client
         ReturnStream(filename, false);
