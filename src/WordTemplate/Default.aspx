@@ -1,7 +1,2 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="_Default" %>
-<html>
-<body>
-    <form id="form1" runat="server">
-    </form>
-</body>
-</html>
+<form id="form1" runat="server"></form>
