@@ -45,10 +45,11 @@ namespace MyWordMLHTMLClasses
             foreach (PackageRelationship relDocument in
                     pkg.GetRelationshipsByType(documentRelationshipType))
             {
-                // The namespace manager is static and rebuilt for each document relationship, so
-                // concurrent requests share and overwrite it.
-                nsManager = new XmlNamespaceManager(new NameTable());
-                nsManager.AddNamespace("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
+                // The namespace manager is static and rebuilt for each document relationship; it is
+                // only shared once it holds its prefix, so concurrent requests never see it empty.
+                XmlNamespaceManager manager = new XmlNamespaceManager(new NameTable());
+                manager.AddNamespace("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
+                nsManager = manager;
 
                 //get the document.xml stream 
                 Uri uriDocument = PackUriHelper.ResolvePartUri(new Uri("/",UriKind.Relative), relDocument.TargetUri);
@@ -143,7 +144,7 @@ namespace MyWordMLHTMLClasses
         {
             //msword saves the text inside the bookmark in the previous sibling so we need to create a clone before adding the element after the bookmark
             //reference: http://word.mvps.org/FAQs/MacrosVBA/ReplaceBookmarkText.htm
-            if (node.NextSibling.Name.ToString() == "w:bookmarkEnd")
+            if (node.NextSibling?.Name.ToString() == "w:bookmarkEnd")
             {
                 if (bookmarks.ContainsKey(node.Attributes["w:name"].Value))
                 {
@@ -184,7 +185,7 @@ namespace MyWordMLHTMLClasses
         {
             //msword saves the text inside the bookmark in the previous sibling so we need to create a clone before adding the element after the bookmark
             //reference: http://word.mvps.org/FAQs/MacrosVBA/ReplaceBookmarkText.htm
-            if (node.NextSibling.Name.ToString() == "w:bookmarkEnd")
+            if (node.NextSibling?.Name.ToString() == "w:bookmarkEnd")
             {
                 // The IsFooter flag does not alter behaviour; this overload does the same work as
                 // the body version.

@@ -96,7 +96,7 @@ public class _Default : System.Web.UI.Page
         string filename = MyWordMLHTMLClasses.WordML.CreateWordDocument(Server.MapPath("~/_Documents/MyTemplate.docx"), bookmarks, bookmarksHeaderFooter, htmlchunks);
 
         //stream the file to client
-        ReturnStream(filename, false);
+        ReturnStream(filename, true);
     }
 
 }

@@ -20,6 +20,20 @@ namespace WordTemplate.Tests
             return template;
         }
 
+        // replaces one piece of a part's XML in the docx
+        static void EditPart(string docx, string name, string from, string to)
+        {
+            using (Package pkg = Package.Open(docx, FileMode.Open, FileAccess.ReadWrite))
+            {
+                PackagePart part = pkg.GetPart(new Uri(name, UriKind.Relative));
+                string xml;
+                using (StreamReader reader = new StreamReader(part.GetStream(FileMode.Open, FileAccess.Read)))
+                    xml = reader.ReadToEnd().Replace(from, to);
+                using (StreamWriter writer = new StreamWriter(part.GetStream(FileMode.Create, FileAccess.Write)))
+                    writer.Write(xml);
+            }
+        }
+
         internal static XmlDocument ReadPart(Package pkg, string name)
         {
             XmlDocument xml = new XmlDocument();
@@ -78,6 +92,22 @@ namespace WordTemplate.Tests
         }
 
         [Fact]
+        public void FillsABookmarkFirstInItsParagraphAndLeavesOneThatEndsInTheNext()
+        {
+            string template = CopyTemplate();
+            EditPart(template, "/word/document.xml", "<w:altChunk", "<w:p><w:r><w:t>Span</w:t></w:r><w:bookmarkStart w:id=\"5\" w:name=\"SPAN\"/></w:p><w:p><w:bookmarkEnd w:id=\"5\"/></w:p><w:altChunk");
+            EditPart(template, "/word/footer1.xml", "</w:ftr>", "<w:p><w:bookmarkStart w:id=\"6\" w:name=\"FIRST\"/><w:bookmarkEnd w:id=\"6\"/><w:bookmarkStart w:id=\"7\" w:name=\"LAST\"/></w:p><w:p><w:bookmarkEnd w:id=\"7\"/></w:p></w:ftr>");
+
+            string result = WordML.CreateWordDocument(template, new Dictionary<string, string> { { "SPAN", "S" } }, new Dictionary<string, string> { { "FIRST", "F" }, { "LAST", "L" } }, new Dictionary<string, string>());
+
+            using (Package pkg = Package.Open(result, FileMode.Open, FileAccess.Read))
+            {
+                Assert.Equal("Span", ReadPart(pkg, "/word/document.xml").DocumentElement.InnerText);
+                Assert.Equal("Footer:  | Code: F", ReadPart(pkg, "/word/footer1.xml").DocumentElement.InnerText);
+            }
+        }
+
+        [Fact]
         public void AddsEachHtmlChunkAsAnAltChunkPart()
         {
             Dictionary<string, string> chunks = new Dictionary<string, string> { { "S_Teste", "<b>bold</b>" } };
@@ -100,20 +130,17 @@ namespace WordTemplate.Tests
         public void WritesBackAPartThatComesOutShorterAsWellFormedXml()
         {
             string template = CopyTemplate();
-            using (Package pkg = Package.Open(template, FileMode.Open, FileAccess.ReadWrite))
-            {
-                PackagePart header = pkg.GetPart(new Uri("/word/header1.xml", UriKind.Relative));
-                string xml;
-                using (StreamReader reader = new StreamReader(header.GetStream(FileMode.Open, FileAccess.Read)))
-                    xml = reader.ReadToEnd().Replace("<w:p>", new string(' ', 400) + "<w:p>");
-                using (StreamWriter writer = new StreamWriter(header.GetStream(FileMode.Create, FileAccess.Write)))
-                    writer.Write(xml);
-            }
+            foreach (string part in new[] { "/word/document.xml", "/word/header1.xml", "/word/footer1.xml" })
+                EditPart(template, part, "<w:p>", new string(' ', 400) + "<w:p>");
 
             string result = WordML.CreateWordDocument(template, new Dictionary<string, string>(), new Dictionary<string, string>(), new Dictionary<string, string>());
 
             using (Package pkg = Package.Open(result, FileMode.Open, FileAccess.Read))
+            {
+                Assert.Equal("", ReadPart(pkg, "/word/document.xml").DocumentElement.InnerText);
                 Assert.Equal("Header: ", ReadPart(pkg, "/word/header1.xml").DocumentElement.InnerText);
+                Assert.Equal("Footer:  | Code: ", ReadPart(pkg, "/word/footer1.xml").DocumentElement.InnerText);
+            }
         }
     }
 }
