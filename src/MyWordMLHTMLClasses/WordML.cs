@@ -22,7 +22,6 @@ namespace MyWordMLHTMLClasses
         public static string CreateWordDocument(string templatePath, Dictionary<string, string> Bookmarks, Dictionary<string, string> BookmarksHeaderFooter, Dictionary<string, string> HtmlChunks)
         {
             //create word document name
-            string templatename = Path.GetFileName(templatePath);
             // The tick count makes each name unique in practice, but two requests within the same
             // tick would both copy to one name, and the overwrite flag lets the second replace the
             // first.
@@ -144,7 +143,7 @@ namespace MyWordMLHTMLClasses
         {
             //msword saves the text inside the bookmark in the previous sibling so we need to create a clone before adding the element after the bookmark
             //reference: http://word.mvps.org/FAQs/MacrosVBA/ReplaceBookmarkText.htm
-            if (node.NextSibling?.Name.ToString() == "w:bookmarkEnd")
+            if (node.NextSibling?.Name == "w:bookmarkEnd")
             {
                 if (bookmarks.ContainsKey(node.Attributes["w:name"].Value))
                 {
@@ -185,7 +184,7 @@ namespace MyWordMLHTMLClasses
         {
             //msword saves the text inside the bookmark in the previous sibling so we need to create a clone before adding the element after the bookmark
             //reference: http://word.mvps.org/FAQs/MacrosVBA/ReplaceBookmarkText.htm
-            if (node.NextSibling?.Name.ToString() == "w:bookmarkEnd")
+            if (node.NextSibling?.Name == "w:bookmarkEnd")
             {
                 // The IsFooter flag does not alter behaviour; this overload does the same work as
                 // the body version.
@@ -204,10 +203,7 @@ namespace MyWordMLHTMLClasses
 
                     //copy the clone run properties to the new run
                     if (nodeClone?.SelectSingleNode("//w:rPr", nsManager) != null)
-                    {
-                        XmlNode runProperties = nodeClone.SelectSingleNode("//w:rPr", nsManager);
-                        newRun.AppendChild(runProperties);
-                    }
+                        newRun.AppendChild(nodeClone.SelectSingleNode("//w:rPr", nsManager));
 
                     //create text element
                     XmlElement newText = xdoc.CreateElement("w:t", nsManager.LookupNamespace("w"));
@@ -229,10 +225,8 @@ namespace MyWordMLHTMLClasses
         /// Each key becomes a part "/word/{key}.html" holding the fragment wrapped in a full HTML
         /// page, for example "S_Teste" gives "/word/S_Teste.html".
         /// </summary>
-        private static void CreateHtmlChunks(Package package, Dictionary<string, string> bookmarks)
+        private static void CreateHtmlChunks(Package pkg, Dictionary<string, string> htmlChunks)
         {
-            Package pkg = package;
-
             //reference document part
             Uri uriDocument = new Uri(@"/word/document.xml", UriKind.Relative);
             // The main part is reached by its fixed name here, while CreateWordDocument finds it
@@ -241,13 +235,13 @@ namespace MyWordMLHTMLClasses
             
             // CreatePart throws if a part of that name already exists, so a template that already
             // holds a chunk with the same key makes the whole call fail.
-            foreach (string key in bookmarks.Keys)
+            foreach (string key in htmlChunks.Keys)
             {
                 //new html part name
                 Uri htmlPart = new Uri("/word/" +key + ".html", UriKind.Relative);
 
                 //string with the full html
-                string html = @"<!DOCTYPE HTML PUBLIC ""-//W3C//DTD HTML 4.0 Transitional//EN""><html><head><title></title></head><body>" + bookmarks[key].ToString() + "</body></html>";
+                string html = @"<!DOCTYPE HTML PUBLIC ""-//W3C//DTD HTML 4.0 Transitional//EN""><html><head><title></title></head><body>" + htmlChunks[key] + "</body></html>";
                 
                 //convert to byte array
                 byte[] htmlContentInByte = Encoding.UTF8.GetBytes(html);
