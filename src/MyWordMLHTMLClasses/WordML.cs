@@ -44,8 +44,8 @@ namespace MyWordMLHTMLClasses
             foreach (PackageRelationship relDocument in
                     pkg.GetRelationshipsByType(documentRelationshipType))
             {
-                // The namespace manager is static and rebuilt for each document relationship; it is
-                // only shared once it holds its prefix, so concurrent requests never see it empty.
+                // The namespace manager is static and rebuilt for each document relationship, and
+                // filled before it is shared.
                 XmlNamespaceManager manager = new XmlNamespaceManager(new NameTable());
                 manager.AddNamespace("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
                 nsManager = manager;
